@@ -1,5 +1,4 @@
 using GTFO.API;
-using GTFO.API.Components;
 using Il2CppInterop.Runtime.Injection;
 using UnityEngine;
 using ItemReplicationManager = Player.ItemReplicationManager;

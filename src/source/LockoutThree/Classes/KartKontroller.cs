@@ -1,6 +1,5 @@
 using System.Linq;
 using Player;
-using TMPro;
 using UnityEngine;
 using GTFO.API;
 using Il2CppInterop.Runtime.Attributes;
@@ -52,6 +51,25 @@ public class KartKontroller : MonoBehaviour
                 .Select(z => z.transform.position)
                 .Select(y => FastVector3Dist(x, y)))
             .Sum();
+    }
+
+    // Karts are the level's four, slot 0's first in name order; the track runs through the checkpoints by index.
+    [HideFromIl2Cpp]
+    public static void SetupRace()
+    {
+        s_Checkpoints = FindObjectsOfType<CheckPoint>().OrderBy(x => x.CheckPointIdx).ToArray();
+        LAP_DIST_LOOKUP = new();
+        for (var i = 0; i < s_Checkpoints.Length; i++)
+        {
+            LAP_DIST_LOOKUP[i] = DistanceBetweenCheckpoints(0, i + 1);
+        }
+        GLOBAL_LAP_DIST = LAP_DIST_LOOKUP[s_Checkpoints.Length - 1] + FastVector3Dist(s_Checkpoints[^1].transform.position, s_Checkpoints[0].transform.position);
+
+        s_Karts = FindObjectsOfType<KartKontroller>().OrderBy(x => x.name).ToArray();
+        foreach (var player in PlayerManager.PlayerAgentsInLevel)
+        {
+            s_Karts[player.PlayerSlotIndex].Setup(player);
+        }
     }
 
     private long Score

@@ -1,6 +1,7 @@
 using AK;
 using FX_EffectSystem;
 using Il2CppInterop.Runtime.Attributes;
+using Player;
 using UnityEngine;
 
 namespace LockoutThree;
