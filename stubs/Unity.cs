@@ -119,6 +119,8 @@ namespace UnityEngine
         {
             var copy = new GameObject(original.name) { layer = original.layer };
             copy.transform.parent = parent;
+            copy.transform.localPosition = original.transform.localPosition;
+            copy.transform.localEulerAngles = original.transform.localEulerAngles;
             foreach (var child in original.transform.children.ToArray())
                 Instantiate(child.gameObject, copy.transform);
             return copy;
