@@ -251,13 +251,12 @@ namespace UnityEngine
         public Quaternion rotation => Quaternion.Euler(eulerAngles);
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
         static Quaternion Inverse(Quaternion q) => new(-q.x, -q.y, -q.z, q.w);
     }
 
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum ForceMode { Force, Acceleration, Impulse }
 
     // A body of mass 1: forces change its velocity; the host's part moves it.
     public class Rigidbody : Component
