@@ -91,6 +91,16 @@ public class JobTests
         var sent = (pKartPos)NetworkAPI.Sent.Last(x => x.Name == "SyncKartPos").Packet;
         Assert.Equal(0, sent.kartIdx);
         Assert.Equal(Level.Karts[0].transform.position, sent.position);
+
+        // in the air after a jump the timer still runs and the position is still sent, but Space does not jump again
+        Level.Karts[0].transform.position += Vector3.up * 5;
+        var time = GuiManager.PlayerLayer.m_objectiveTimer.Time;
+        var velocity = Body(0).velocity;
+        Input.Pressed.Add(KeyCode.Space);
+        Level.Frame();
+        Assert.True(GuiManager.PlayerLayer.m_objectiveTimer.Time > time);
+        Assert.Equal(Level.Karts[0].transform.position, ((pKartPos)NetworkAPI.Sent.Last(x => x.Name == "SyncKartPos").Packet).position);
+        Assert.Equal(velocity, Body(0).velocity);
     }
 
     [Fact]
@@ -164,9 +174,14 @@ public class JobTests
         Assert.DoesNotContain(NetworkAPI.Sent, x => x.Name == "SyncEndRace");
         Assert.Equal(eGameStateName.InLevel, GameStateManager.CurrentStateName);
 
+        // Bob's machine sends his kart a lap behind, as Alice's just sent hers
+        var bob = (pKartPos)NetworkAPI.Sent.Last(x => x.Name == "SyncKartPos").Packet;
+        NetworkAPI.Receive(2, "SyncKartPos", bob with { kartIdx = 1 });
+
         DriveLap();
         var scores = (pScoreData)NetworkAPI.Sent.Single(x => x.Name == "SyncEndRace").Packet;
         Assert.True(scores.kart0score > scores.kart1score);
+        Assert.True(scores.kart1score > KartKontroller.GLOBAL_LAP_DIST);
         Assert.Equal(eGameStateName.AfterLevel, GameStateManager.CurrentStateName);
     }
 
@@ -183,6 +198,18 @@ public class JobTests
         Assert.Equal("Alice's lobby model", Level.WinScreen.transform.GetChild(1).GetChild(0).name);
         Assert.All(Level.WinScreen.GetComponentsInChildren<LG_SpotLight>(), light => Assert.True(light.gameObject.activeSelf));
         Assert.Contains(847557921u, CellSound.Posted);
+        Assert.Contains("The winner is..." + Environment.NewLine + "Bob", log.ToString());
+        Assert.Equal(eGameStateName.AfterLevel, GameStateManager.CurrentStateName);
+    }
+
+    [Fact]
+    public void SyncEndRace_NamesAWinnerInAnySlotEvenWithoutALobbyModel()
+    {
+        var log = new StringWriter();
+        Console.SetOut(log);
+        Level.Other.PlayerSlotIndex = 2;
+        NetworkAPI.Receive(2, "SyncEndRace", new pScoreData { kart0score = 10, kart2score = 30 });
+
         Assert.Contains("The winner is..." + Environment.NewLine + "Bob", log.ToString());
         Assert.Equal(eGameStateName.AfterLevel, GameStateManager.CurrentStateName);
     }
@@ -253,6 +280,12 @@ public class JobTests
         Assert.Equal(125u, mine.Data.itemID_gearCRC);
         Assert.Equal(new Vector3(5, 0, 5), mine.Position);
         Assert.False(throwable.activeSelf);
+
+        // the throwable comes to rest on every machine, but only the master spawns the mine
+        PlayerManager.LocalPlayerAgent = Level.Other;
+        Throw<ThrowableTripmine>(new(5, 0, 5));
+        RunUntil(Time.time + 1.1f);
+        Assert.Single(ItemReplicationManager.SpawnedItems);
     }
 
     [Fact]

@@ -31,16 +31,16 @@ namespace LockoutThree
         public void SpawnPlayerModel(int playerIdx, Transform align, bool winner = false)
         {
 
+            if (winner)
+            {
+                m_Winner = PlayerManager.PlayerAgentsInLevel.First(x => x.PlayerSlotIndex == playerIdx);
+            }
+
             CM_PlayerLobbyBar playerLobbyBar = MainMenuGuiLayer.Current.PageLoadout.m_playerLobbyBars[playerIdx];
 
             if (playerLobbyBar == null || playerLobbyBar.m_modelData == null)
             {
                 return;
-            }
-
-            if (winner)
-            {
-                m_Winner = PlayerManager.PlayerAgentsInLevel[playerIdx];
             }
 
             GameObject model = Instantiate(playerLobbyBar.m_modelData.gameObject, align);

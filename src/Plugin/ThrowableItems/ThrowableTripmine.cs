@@ -33,6 +33,10 @@ namespace LockoutThree
         }
         private void SpawnMine(Vector3 position, Quaternion rotation)
         {
+            if (!SNetwork.SNet.IsMaster)
+            {
+                return;
+            }
             Player.ItemReplicationManager.SpawnItem(new Player.pItemData() { itemID_gearCRC = 125 }, null, Player.ItemMode.Dropped, position, rotation, Player.PlayerManager.GetLocalPlayerAgent().CourseNode, Player.PlayerManager.GetLocalPlayerAgent());
             ReplicationWrapper.Replicator.Despawn();
         }

@@ -10,6 +10,8 @@ public struct pKartPos
     public Vector3 euler;
     public Vector3 velocity;
     public Vector3 angVelocity;
+    public int lapCount;
+    public int checkpointIdx;
 }
 
 public struct pImpulse
@@ -38,6 +40,8 @@ public static class NetworkManager
         kart.transform.eulerAngles = data.euler;
         kart.RigidBody.velocity = data.velocity;
         kart.RigidBody.angularVelocity = data.angVelocity;
+        kart.LapCount = data.lapCount;
+        kart.m_CurrentCheckpointIdx = data.checkpointIdx;
     }
 
     public static void SyncKartImpulse(ulong sender, pImpulse data)

@@ -28,7 +28,7 @@ public class KartKontroller : MonoBehaviour
     private Vector3 m_RespawnPos;
     private Vector3 m_RespawnEuler;
     private int m_PreviousCheckpointIdx;
-    private int m_CurrentCheckpointIdx;
+    internal int m_CurrentCheckpointIdx;
     private int m_CurrentFakeCheckpointIdx;
     public Rigidbody RigidBody = null!;
     private BoxCollider m_Collider = null!;
@@ -273,10 +273,7 @@ public class KartKontroller : MonoBehaviour
 
     private void Update()
     {
-        if (!Physics.Raycast(m_Collider.transform.position, Vector3.up * -1.0f, 1f, LayerMask.GetMask("Default")))
-        {
-            return;
-        }
+        bool onGround = Physics.Raycast(m_Collider.transform.position, Vector3.up * -1.0f, 1f, LayerMask.GetMask("Default"));
 
         if (Driver == null || Driver != PlayerManager.GetLocalPlayerAgent())
         {
@@ -294,7 +291,7 @@ public class KartKontroller : MonoBehaviour
         // so they cant die
         Driver.Damage.Health = 500f;
 
-        if (Input.GetKeyDown(KeyCode.Space))
+        if (onGround && Input.GetKeyDown(KeyCode.Space))
         {
             RigidBody.AddForce(Vector3.up * 8000.0f, ForceMode.Impulse);
         }
@@ -350,6 +347,8 @@ public class KartKontroller : MonoBehaviour
             euler = transform.eulerAngles,
             velocity = RigidBody.velocity,
             angVelocity = RigidBody.angularVelocity,
+            lapCount = LapCount,
+            checkpointIdx = m_CurrentCheckpointIdx,
         };
 
         NetworkAPI.InvokeEvent("SyncKartPos", data, SNetwork.SNet_ChannelType.GameNonCritical);
