@@ -36,7 +36,7 @@ public class SentryGunTimer : MonoBehaviour
     void Start()
     {
         m_Sentry = GetComponent<SentryGunInstance>();
-        m_DetonateTimestamp = Time.time + 10.0f * 2;
+        m_DetonateTimestamp = Time.time + 20.0f;
         m_FastBeepTimestamp = m_DetonateTimestamp - 3.0f;
         m_BeepDelay = 1.0f;
         m_BeepTimestamp = Time.time + m_BeepDelay;
