@@ -82,10 +82,10 @@ public class KartKontroller : MonoBehaviour
 
             if (m_CurrentCheckpointIdx + 1 < s_Checkpoints.Length)
             {
-                var requestedCp = s_Checkpoints[m_CurrentCheckpointIdx].transform.position;
+                var currentCp = s_Checkpoints[m_CurrentCheckpointIdx].transform.position;
                 var nextCp = s_Checkpoints[m_CurrentCheckpointIdx + 1].transform.position;
 
-                var totalBetweenCps = FastVector3Dist(requestedCp, nextCp);
+                var totalBetweenCps = FastVector3Dist(currentCp, nextCp);
                 var selfTotalBetweenCps = FastVector3Dist(transform.position, nextCp);
 
                 totalDist += totalBetweenCps - selfTotalBetweenCps;
