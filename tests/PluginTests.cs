@@ -9,11 +9,11 @@ using Xunit;
 
 // Each test plays a fresh level of the example's host, with the plugin loaded once, as BepInEx does.
 // The stand-ins and the plugin keep static state, so the tests of this one class run one after another.
-public class JobTests
+public class PluginTests
 {
-    static JobTests() => Level.LoadPlugin();
+    static PluginTests() => Level.LoadPlugin();
 
-    public JobTests()
+    public PluginTests()
     {
         Level.Build();
         Level.Enter();
